@@ -14,7 +14,7 @@ namespace torneTec.Common.Types.CVCalculator
     /// Represents a dynamically created calculator.
     /// </summary>
     [Serializable]
-    public class Calculator : IDisposable
+    public class Calculator : MarshalByRefObject, IDisposable
     {
         private object calculator;
         private MethodInfo methodEval;
@@ -149,10 +149,14 @@ namespace torneTec.Common.Types.CVCalculator
 
                 // Get default security policy based on the "MyComputer" zone
                 Evidence domainevidence = new Evidence();
-                domainevidence.AddHostEvidence(new Zone(SecurityZone.MyComputer));
+                // AddHost, since Mono lacks AddHostEvidence.
+#pragma warning disable 618
+                domainevidence.AddHost(new Zone(SecurityZone.MyComputer));
+#pragma warning restore 618
 
-                // Create sandbox permissions
-                PermissionSet sandbox = SecurityManager.GetStandardSandbox(domainevidence);
+                // Create sandbox permissions: the standard sandbox of the MyComputer zone is full
+                // trust, which Mono's GetStandardSandbox does not implement.
+                PermissionSet sandbox = new PermissionSet(PermissionState.Unrestricted);
                 if (sandbox != null)
                 {
                     AssemblyName assemblyName = typeof(Calculator).Assembly.GetName();
@@ -386,7 +390,9 @@ namespace torneTec.Common.Types.CVCalculator
             object dynamicCalculator = null;
             try
             {
-                dynamicCalculator = compilerResults.CompiledAssembly.CreateInstance(className);
+                // Mono gives no assembly for a failed build where .NET throws FileNotFoundException.
+                Assembly compiledAssembly = compilerResults.CompiledAssembly ?? throw new FileNotFoundException();
+                dynamicCalculator = compiledAssembly.CreateInstance(className);
             }
             catch (FileNotFoundException)
             {

@@ -92,10 +92,10 @@ namespace torneTec.Common.Types.Visualization
                 {
                     addSeparator = false;
                 }
-                // Always reads index 0, because Add moves the item out of menuToMerge.
+                // Always reads index 0, because Insert moves the item out of menuToMerge.
                 while (menuToMerge.Items.Count > 0)
                 {
-                    menuItem.DropDownItems.Add(menuToMerge.Items[0]);
+                    menuItem.DropDownItems.Insert(menuItem.DropDownItems.Count, menuToMerge.Items[0]);
                 }
                 if (addSeparator)
                 {
