@@ -89,6 +89,7 @@ namespace torneTec.Common.Types.Wizard
     public void AddWizardPane(Control pane)
     {
       this.Controls.Add(pane);
+      pane.BringToFront();
       panes.Add(new WizardPaneItem(pane));
       pane.Visible = false;
 
