@@ -102,7 +102,7 @@ namespace torneTec.Tests.Visualization
             }
             finally
             {
-                Process.Start("xdotool", "mouseup 1").WaitForExit();
+                Process.Start("xdotool", "mouseup 1 mousemove 0 0").WaitForExit();
                 Pump(300);
             }
 
