@@ -105,7 +105,7 @@ namespace torneTec.Tests.Common
             var menu = Menu("a", "b");
             ContextMenuStripMerger.MergeDropDownItems(item, menu, true);
             Assert.Equal("x,a,b,-", Texts(item.DropDownItems));
-            Assert.Equal(0, menu.Items.Count);
+            Assert.Empty(menu.Items);
 
             ContextMenuStripMerger.MergeDropDownItems(item, Menu(), true);
             Assert.Equal(4, item.DropDownItems.Count);
