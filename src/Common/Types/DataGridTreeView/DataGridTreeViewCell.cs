@@ -266,11 +266,12 @@ namespace torneTec.Common.Types.DataGridTreeView
             }
             int padding = NeededLeftPadding(graphics);
             // The padding is rewritten only when it changes, since setting Style makes the cell
-            // redraw.
+            // redraw (on Mono only through the explicit invalidation).
             if (padding != this.Style.Padding.Left)
             {
                 // With an image, extra inner padding keeps the text clear of it.
                 this.Style.Padding = new Padding(padding + (GetImageWidth(node) > 0 ? InternalPadding : 0), this.Style.Padding.Top, this.Style.Padding.Right, this.Style.Padding.Bottom);
+                this.DataGridView.InvalidateCell(this);
             }
 
             base.Paint(graphics, clipBounds, cellBounds, rowIndex, cellState, value, formattedValue, errorText, cellStyle, advancedBorderStyle, paintParts);
