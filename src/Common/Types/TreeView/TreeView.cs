@@ -352,7 +352,7 @@ namespace torneTec.Common.Types.TreeView
                     // Scrolls so that the item's bottom edge lines up with the bottom of the
                     // client area. For example, an item at internal Y 200, a client height of 150
                     // and a row height of 17 give 50 + 17 = 67.
-                    int y = Math.Abs(this.FocusedItem.InternalBoundsWithGlyph.Y - this.ClientSize.Height) + this.ItemHeight;
+                    int y = this.FocusedItem.InternalBoundsWithGlyph.Y - this.ClientSize.Height + this.ItemHeight;
                     sp = new Point(Math.Abs(sp.X), y);
                 }
 
@@ -1185,9 +1185,8 @@ namespace torneTec.Common.Types.TreeView
                 if (this.automationUpdateBoundsRequired)
                 {
                     this.automationUpdateBoundsRequired = false;
-                    // Setting the timer to null before this call lets UpdateBoundsInternal start a
-                    // new timer if it is still automated.
-                    this.UpdateBoundsInternal();
+                    // The postponed update runs now, past the automation check that postponed it.
+                    this.UpdateBoundsInternal(false);
                 }
 
                 this.Invalidate();

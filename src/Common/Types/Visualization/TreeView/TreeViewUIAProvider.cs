@@ -130,7 +130,7 @@ namespace torneTec.Common.Types.Visualization.TreeView
             {
                 case NavigateDirection.Parent:
                     // Can be null
-                    return this.treeViewItem.OwningTree?.UIAProvider;
+                    return (IRawElementProviderFragment)this.treeViewItem.Parent?.UIAProvider ?? this.treeViewItem.OwningTree?.UIAProvider;
                 case NavigateDirection.FirstChild:
                     // Can be null
                     return this.treeViewItem.Items.FirstOrDefault()?.UIAProvider;
@@ -299,7 +299,7 @@ namespace torneTec.Common.Types.Visualization.TreeView
             }
             else
             {
-                if (this.treeView.ClientRectangle.Contains((int)x, (int)y))
+                if (this.treeView.RectangleToScreen(this.treeView.ClientRectangle).Contains((int)x, (int)y))
                 {
                     return this;
                 }
