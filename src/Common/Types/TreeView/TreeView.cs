@@ -481,7 +481,7 @@ namespace torneTec.Common.Types.TreeView
             else if (TreeView.IsAutomated)
             {
                 // During automation the bounds update is delayed until the timer tick, and that
-                // tick calls this method again.
+                // tick runs the update.
                 this.automationUpdateBoundsRequired = true;
                 this.StartAutomationInvalidationTimer();
             }
