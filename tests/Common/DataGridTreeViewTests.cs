@@ -175,5 +175,27 @@ namespace torneTec.Tests.Common
                 Assert.Equal(new[] { b, a }, grid.CheckedNodes);
             }
         }
+
+        [Fact]
+        public void GridWithImagesComesToRestAfterPainting()
+        {
+            using (var form = new Form())
+            using (var images = new ImageList())
+            {
+                var grid = CreateGrid(form);
+                images.Images.Add(new Bitmap(16, 16));
+                grid.ImageList = images;
+                grid.Nodes.Add("a").Nodes.Add("a1");
+                grid.Nodes.Add("b");
+                form.Show();
+                grid.Refresh();
+
+                // A second paint of the same nodes must ask for no further one.
+                int invalidations = 0;
+                grid.Invalidated += (s, e) => invalidations++;
+                grid.DrawToBitmap(new Bitmap(grid.Width, grid.Height), grid.ClientRectangle);
+                Assert.Equal(0, invalidations);
+            }
+        }
     }
 }

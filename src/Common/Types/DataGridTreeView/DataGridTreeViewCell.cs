@@ -266,12 +266,17 @@ namespace torneTec.Common.Types.DataGridTreeView
             }
             int padding = NeededLeftPadding(graphics);
             // The padding is rewritten only when it changes, since setting Style makes the cell
-            // redraw (on Mono only through the explicit invalidation).
+            // redraw (on Mono only through the explicit invalidation, made only when the stored
+            // padding changes).
             if (padding != this.Style.Padding.Left)
             {
                 // With an image, extra inner padding keeps the text clear of it.
+                int storedPadding = this.Style.Padding.Left;
                 this.Style.Padding = new Padding(padding + (GetImageWidth(node) > 0 ? InternalPadding : 0), this.Style.Padding.Top, this.Style.Padding.Right, this.Style.Padding.Bottom);
-                this.DataGridView.InvalidateCell(this);
+                if (this.Style.Padding.Left != storedPadding)
+                {
+                    this.DataGridView.InvalidateCell(this);
+                }
             }
 
             base.Paint(graphics, clipBounds, cellBounds, rowIndex, cellState, value, formattedValue, errorText, cellStyle, advancedBorderStyle, paintParts);
