@@ -5,6 +5,8 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Automation.Provider;
 using System.Windows.Forms;
 using Xunit;
@@ -56,6 +58,18 @@ namespace torneTec.Tests.TreeView
             {
                 Application.DoEvents();
             }
+        }
+
+        /// <summary>Runs the action on a worker thread, as a UI Automation client calls a provider, while the form's thread pumps.</summary>
+        private static void OnWorkerThread(Action action)
+        {
+            Task worker = Task.Run(action);
+            while (!worker.IsCompleted)
+            {
+                Application.DoEvents();
+            }
+
+            worker.Wait();
         }
 
         private static void Xdo(string arguments)
@@ -215,6 +229,24 @@ namespace torneTec.Tests.TreeView
 
             Xdo("key Up Up Up Up Up");
             Assert.Equal("Alpha", Names(tree.Selection));
+            Xdo("key shift+Down");
+            Assert.Equal("Alpha,A1", Names(tree.Selection));
+        }
+
+        [Fact]
+        public void FocusedItemGetsItsFocusBackWhenTheTreeRegainsFocus()
+        {
+            var button = new Button { Location = new Point(250, 30) };
+            form.Controls.Add(button);
+            Click(gamma);
+            Point onButton = button.PointToScreen(new Point(5, 5));
+            Xdo($"mousemove {onButton.X} {onButton.Y} click 1");
+            Assert.True(button.Focused);
+            Assert.False(gamma.Focused);
+
+            ClickAt(new Point(100, 140), "ctrl");
+            Assert.Same(gamma, tree.FocusedItem);
+            Assert.True(gamma.Focused);
         }
 
         [Fact]
@@ -268,6 +300,8 @@ namespace torneTec.Tests.TreeView
             tree.Items.Last().Focused = true;
             tree.ScrollToFocusedItem();
             Assert.Equal(tree.ClientSize.Height, tree.Items.Last().Bounds.Bottom);
+            tree.ScrollTo(new Point(0, 10000));
+            Assert.Equal(tree.ClientSize.Height, tree.Items.Last().Bounds.Bottom);
 
             beta.Focused = true;
             tree.ScrollToFocusedItem();
@@ -312,13 +346,17 @@ namespace torneTec.Tests.TreeView
             Assert.Same(alphaProvider, a2Provider.Navigate(NavigateDirection.Parent));
             Assert.Same(root, alphaProvider.Navigate(NavigateDirection.Parent));
 
-            ((ISelectionItemProvider)a2Provider).Select();
-            ((ISelectionItemProvider)betaProvider).AddToSelection();
+            var handlerThreads = new HashSet<int>();
+            a2.SelectionStateChanged += (sender, e) => handlerThreads.Add(Thread.CurrentThread.ManagedThreadId);
+            beta.SelectionStateChanged += (sender, e) => handlerThreads.Add(Thread.CurrentThread.ManagedThreadId);
+            OnWorkerThread(((ISelectionItemProvider)a2Provider).Select);
+            OnWorkerThread(((ISelectionItemProvider)betaProvider).AddToSelection);
             Assert.Equal("A2,Beta", Names(tree.Selection));
             Assert.Equal(new[] { a2Provider, betaProvider }, ((ISelectionProvider)root).GetSelection());
             Assert.Equal(new[] { a2Provider }, ((ISelectionProvider)alphaProvider).GetSelection());
-            ((ISelectionItemProvider)a2Provider).RemoveFromSelection();
+            OnWorkerThread(((ISelectionItemProvider)a2Provider).RemoveFromSelection);
             Assert.Equal("Beta", Names(tree.Selection));
+            Assert.Equal(new[] { Thread.CurrentThread.ManagedThreadId }, handlerThreads);
 
             tree.Focus();
             gammaProvider.SetFocus();

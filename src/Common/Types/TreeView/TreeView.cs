@@ -523,7 +523,6 @@ namespace torneTec.Common.Types.TreeView
                         // Y plus the height of it and its children. This relies on the roots being
                         // laid out in order.
                         int scrollAreaHeight = lastNode.BoundsWithChild.Height + lastNode.InternalBounds.Y;
-                        this.SetAutoScrollMargin(this.MaxContentWidth, scrollAreaHeight);
                         this.AutoScrollMinSize = new Size(this.MaxContentWidth, scrollAreaHeight);
                     }
                     else
@@ -762,6 +761,7 @@ namespace torneTec.Common.Types.TreeView
                                 break;
 
                             default:
+                                this.SelectionStartItem = null;
                                 this.FocusedPrevItem();
                                 this.FocusedItem.Select();
                                 break;
@@ -787,6 +787,7 @@ namespace torneTec.Common.Types.TreeView
                                 break;
 
                             default:
+                                this.SelectionStartItem = null;
                                 this.FocusedNextItem();
                                 this.FocusedItem.Select();
                                 break;

@@ -541,8 +541,10 @@ namespace torneTec.Common.Types.TreeView
         }
 
         /// <summary>Called by the tree when it gets the focus while the item has the focus.</summary>
+        /// <remarks>Gives the item back the focus flag the tree cleared when it lost the focus.</remarks>
         protected internal virtual void OnWindowGotFocus(EventArgs e)
         {
+            this.Focused = true;
         }
 
         /// <summary>Called by the tree when it loses the focus while the item has the focus.</summary>

@@ -201,11 +201,23 @@ namespace torneTec.Common.Types.Visualization.TreeView
 
         public void AddToSelection()
         {
+            if (this.treeViewItem.OwningTree?.InvokeRequired == true)
+            {
+                this.treeViewItem.OwningTree.Invoke(new Action(AddToSelection));
+                return;
+            }
+
             this.treeViewItem.AddToSelection();
         }
 
         public void RemoveFromSelection()
         {
+            if (this.treeViewItem.OwningTree?.InvokeRequired == true)
+            {
+                this.treeViewItem.OwningTree.Invoke(new Action(RemoveFromSelection));
+                return;
+            }
+
             this.treeViewItem.Deselect();
         }
 
