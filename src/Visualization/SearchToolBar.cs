@@ -107,8 +107,15 @@ namespace torneTec.Visualization
                 // starts no search.
                 if (origCriterion != currentlySelectedSearchCriterion)
                 {
-                    // Runs the search or abort before listeners hear of the change.
-                    OnSearchCriterionChanged();
+                    // Runs the search or abort before listeners hear of the change; before
+                    // Initialize there is nothing to search or abort yet. As in the drop-down's
+                    // click handler, a criterion that takes a phrase enables the box again.
+                    if (textBoxSearchPhrase != null)
+                    {
+                        if (!(currentlySelectedSearchCriterion is torneTec.Visualization.Searching.ISearchCriterionBool) || currentlySelectedSearchCriterion is torneTec.Visualization.Searching.ISearchCriterionText)
+                            textBoxSearchPhrase.Enabled = true;
+                        OnSearchCriterionChanged();
+                    }
                     if (SearchCriterionChanged != null)
                         SearchCriterionChanged(origCriterion, currentlySelectedSearchCriterion);
                 }

@@ -123,9 +123,11 @@ namespace torneTec.Visualization
             set
             {
                 // Comparing against the watermark-aware getter means assigning empty while the
-                // watermark shows causes no change, so the hint stays.
+                // watermark shows causes no change, so the hint stays. Other text takes the
+                // hint's colour away with it.
                 if (Text != value)
                 {
+                    this.RemoveWatermark();
                     TextBox.Text = value;
                 }
             }

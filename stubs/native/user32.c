@@ -2,9 +2,9 @@
  * Stand-in for the Windows host's user32.dll and for the gdi32.dll entry GetClipBox, built as
  * libuser32.so for Mono on Linux. Holds only the functions the library calls:
  * GetDC/ReleaseDC hand out a libgdiplus graphics on a small bitmap, GetClipBox reports that
- * graphics' visible bounds, SetParent/SendMessage do nothing (Mono keeps its own window tree),
- * GetSystemMetrics knows SM_SWAPBUTTON, and GetAsyncKeyState reads the mouse buttons from the
- * X server with XQueryPointer.
+ * graphics' visible bounds, SetParent reparents the child's X window into the new parent's
+ * with XReparentWindow, SendMessage does nothing, GetSystemMetrics knows SM_SWAPBUTTON, and
+ * GetAsyncKeyState reads the mouse buttons from the X server with XQueryPointer.
  */
 #include <dlfcn.h>
 #include <pthread.h>
@@ -110,13 +110,6 @@ int GetClipBox(void *hdc, RECT *lprc)
     return bounds.Width > 0 && bounds.Height > 0 ? SIMPLEREGION : NULLREGION;
 }
 
-void *SetParent(void *hWndChild, void *hWndNewParent)
-{
-    (void)hWndChild;
-    (void)hWndNewParent;
-    return NULL;
-}
-
 intptr_t SendMessage(void *hWnd, int msg, intptr_t wParam, intptr_t lParam)
 {
     (void)hWnd;
@@ -137,12 +130,24 @@ typedef void *(*XOpenDisplayFunc)(const char *name);
 typedef unsigned long (*XDefaultRootWindowFunc)(void *display);
 typedef int (*XQueryPointerFunc)(void *display, unsigned long window, unsigned long *rootReturn,
     unsigned long *childReturn, int *rootX, int *rootY, int *windowX, int *windowY, unsigned int *mask);
+typedef int (*XQueryTreeFunc)(void *display, unsigned long window, unsigned long *rootReturn,
+    unsigned long *parentReturn, unsigned long **childrenReturn, unsigned int *childCount);
+typedef int (*XGetGeometryFunc)(void *display, unsigned long drawable, unsigned long *rootReturn,
+    int *x, int *y, unsigned int *width, unsigned int *height, unsigned int *border, unsigned int *depth);
+typedef int (*XReparentWindowFunc)(void *display, unsigned long window, unsigned long parent, int x, int y);
+typedef int (*XFreeFunc)(void *data);
+typedef int (*XFlushFunc)(void *display);
 
 static pthread_once_t x11Once = PTHREAD_ONCE_INIT;
 static pthread_mutex_t x11Lock = PTHREAD_MUTEX_INITIALIZER;
 static void *display;
 static unsigned long rootWindow;
 static XQueryPointerFunc queryPointer;
+static XQueryTreeFunc queryTree;
+static XGetGeometryFunc getGeometry;
+static XReparentWindowFunc reparentWindow;
+static XFreeFunc xFree;
+static XFlushFunc flush;
 
 static void OpenDisplay(void)
 {
@@ -158,7 +163,13 @@ static void OpenDisplay(void)
     openDisplay = (XOpenDisplayFunc)dlsym(x11, "XOpenDisplay");
     defaultRootWindow = (XDefaultRootWindowFunc)dlsym(x11, "XDefaultRootWindow");
     queryPointer = (XQueryPointerFunc)dlsym(x11, "XQueryPointer");
-    if (openDisplay == NULL || defaultRootWindow == NULL || queryPointer == NULL)
+    queryTree = (XQueryTreeFunc)dlsym(x11, "XQueryTree");
+    getGeometry = (XGetGeometryFunc)dlsym(x11, "XGetGeometry");
+    reparentWindow = (XReparentWindowFunc)dlsym(x11, "XReparentWindow");
+    xFree = (XFreeFunc)dlsym(x11, "XFree");
+    flush = (XFlushFunc)dlsym(x11, "XFlush");
+    if (openDisplay == NULL || defaultRootWindow == NULL || queryPointer == NULL || queryTree == NULL
+        || getGeometry == NULL || reparentWindow == NULL || xFree == NULL || flush == NULL)
     {
         return;
     }
@@ -206,4 +217,60 @@ short GetAsyncKeyState(int vKey)
     pthread_mutex_unlock(&x11Lock);
 
     return (mask & button) != 0 ? (short)0x8000 : 0;
+}
+
+/*
+ * Mono's Control.Handle is the control's inner (client) X window; its X parent is the outer window
+ * that Mono moves and sizes. That outer window is laid into the new parent window where it stands
+ * now. Returns the outer window's previous parent, or NULL when nothing was done.
+ */
+void *SetParent(void *hWndChild, void *hWndNewParent)
+{
+    unsigned long root;
+    unsigned long outer;
+    unsigned long oldParent = 0;
+    unsigned long *children = NULL;
+    unsigned int childCount;
+    int x;
+    int y;
+    unsigned int width;
+    unsigned int height;
+    unsigned int border;
+    unsigned int depth;
+
+    pthread_once(&x11Once, OpenDisplay);
+    if (display == NULL || hWndChild == NULL || hWndNewParent == NULL)
+    {
+        return NULL;
+    }
+
+    pthread_mutex_lock(&x11Lock);
+    if (queryTree(display, (unsigned long)(uintptr_t)hWndChild, &root, &outer, &children, &childCount) != 0)
+    {
+        if (children != NULL)
+        {
+            xFree(children);
+        }
+
+        if (outer != root && queryTree(display, outer, &root, &oldParent, &children, &childCount) != 0)
+        {
+            if (children != NULL)
+            {
+                xFree(children);
+            }
+
+            if (getGeometry(display, outer, &root, &x, &y, &width, &height, &border, &depth) != 0)
+            {
+                reparentWindow(display, outer, (unsigned long)(uintptr_t)hWndNewParent, x, y);
+                flush(display);
+            }
+            else
+            {
+                oldParent = 0;
+            }
+        }
+    }
+
+    pthread_mutex_unlock(&x11Lock);
+    return (void *)(uintptr_t)oldParent;
 }

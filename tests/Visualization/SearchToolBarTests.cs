@@ -210,6 +210,25 @@ namespace torneTec.Tests.Visualization
             bar.CurrentSearchCriterion = byFlag;
             Assert.Equal("criterion Name>Flagged", events.Last());
             Assert.Equal("beta,alps", Matched);
+            Assert.False(Box.TextBox.Enabled);
+
+            bar.CurrentSearchCriterion = byName;
+            Assert.True(Box.TextBox.Enabled);
+        }
+
+        [Fact]
+        public void CriterionChosenBeforeInitializeBecomesCurrent()
+        {
+            using (var preset = new SearchToolBar(site))
+            {
+                preset.AvailableSearchCriteria.Add(byName);
+                preset.AvailableSearchCriteria.Add(byFlag);
+                preset.CurrentSearchCriterion = byFlag;
+                preset.Initialize();
+
+                Assert.Same(byFlag, preset.CurrentSearchCriterion);
+                Assert.False(preset.Items["textbox searchphrase"].Enabled);
+            }
         }
     }
 }

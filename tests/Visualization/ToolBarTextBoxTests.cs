@@ -43,6 +43,12 @@ namespace torneTec.Tests.Visualization
 
             Assert.False(box.IsWatermarkVisible);
             Assert.Equal(string.Empty, box.TextBox.Text);
+
+            box.Enabled = true;
+            Assert.True(box.IsWatermarkVisible);
+            box.Text = "abc";
+            Assert.Equal("abc", box.TextBox.Text);
+            Assert.Equal(Color.Black, box.TextBox.ForeColor);
         }
 
         [Fact]
