@@ -219,6 +219,26 @@ short GetAsyncKeyState(int vKey)
     return (mask & button) != 0 ? (short)0x8000 : 0;
 }
 
+/* The X parent of a window, or 0 when the X server can't tell; root receives the root window. */
+static unsigned long ParentOf(unsigned long window, unsigned long *root)
+{
+    unsigned long parent;
+    unsigned long *children = NULL;
+    unsigned int childCount;
+
+    if (queryTree(display, window, root, &parent, &children, &childCount) == 0)
+    {
+        return 0;
+    }
+
+    if (children != NULL)
+    {
+        xFree(children);
+    }
+
+    return parent;
+}
+
 /*
  * Mono's Control.Handle is the control's inner (client) X window; its X parent is the outer window
  * that Mono moves and sizes. That outer window is laid into the new parent window where it stands
@@ -229,8 +249,6 @@ void *SetParent(void *hWndChild, void *hWndNewParent)
     unsigned long root;
     unsigned long outer;
     unsigned long oldParent = 0;
-    unsigned long *children = NULL;
-    unsigned int childCount;
     int x;
     int y;
     unsigned int width;
@@ -245,30 +263,13 @@ void *SetParent(void *hWndChild, void *hWndNewParent)
     }
 
     pthread_mutex_lock(&x11Lock);
-    if (queryTree(display, (unsigned long)(uintptr_t)hWndChild, &root, &outer, &children, &childCount) != 0)
+    outer = ParentOf((unsigned long)(uintptr_t)hWndChild, &root);
+    if (outer != 0 && outer != root
+        && getGeometry(display, outer, &root, &x, &y, &width, &height, &border, &depth) != 0)
     {
-        if (children != NULL)
-        {
-            xFree(children);
-        }
-
-        if (outer != root && queryTree(display, outer, &root, &oldParent, &children, &childCount) != 0)
-        {
-            if (children != NULL)
-            {
-                xFree(children);
-            }
-
-            if (getGeometry(display, outer, &root, &x, &y, &width, &height, &border, &depth) != 0)
-            {
-                reparentWindow(display, outer, (unsigned long)(uintptr_t)hWndNewParent, x, y);
-                flush(display);
-            }
-            else
-            {
-                oldParent = 0;
-            }
-        }
+        oldParent = ParentOf(outer, &root);
+        reparentWindow(display, outer, (unsigned long)(uintptr_t)hWndNewParent, x, y);
+        flush(display);
     }
 
     pthread_mutex_unlock(&x11Lock);
