@@ -21,6 +21,7 @@ namespace torneTec.Tests.Common
             var calculator = new Calculator("lambda x, y: x * 10 + y");
             Assert.Equal(2, calculator.ParameterCount);
             Assert.Equal(42, calculator.Calculate(new object[] { 4, 2 }));
+            Assert.Equal(3, new Calculator("lambda x: x < 0 ? -x : x").Calculate(new object[] { -3 }));
         }
 
         [Fact]

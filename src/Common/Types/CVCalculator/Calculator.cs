@@ -6,6 +6,7 @@ using System.Security;
 using System.Security.Permissions;
 using System.Security.Policy;
 using System.Text;
+using System.Text.RegularExpressions;
 using Microsoft.CSharp;
 
 namespace torneTec.Common.Types.CVCalculator
@@ -239,8 +240,8 @@ namespace torneTec.Common.Types.CVCalculator
                 {
                     Calculator.classIdentifier = 1;
                 }
+                return Calculator.classIdentifier;
             }
-            return Calculator.classIdentifier;
         }
 
         private static string CreateFuncExpressionTemplate(long parameterCount)
@@ -308,10 +309,11 @@ namespace torneTec.Common.Types.CVCalculator
 
             parameterCount = 0;
             // check if formula starts with lambda - then replace the shortcuts to build a lambda expression
+            // (only the leading keyword and the first colon, so a colon in the body stays)
             if (formula.StartsWith(@"lambda"))
             {
-                formula = formula.Replace(@"lambda", "(");
-                formula = formula.Replace(@":", ")=>");
+                formula = "(" + formula.Substring(@"lambda".Length);
+                formula = new Regex(@":").Replace(formula, ")=>", 1);
             }
 
             string[] parts = formula.Split('=');

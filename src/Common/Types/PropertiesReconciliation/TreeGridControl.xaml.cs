@@ -451,10 +451,15 @@ namespace torneTec.Common.Types.PropertiesReconciliation
                 // are not overridden by content sizing.
                 SizeToContent = SizeToContent.Manual;
                 // The window widens in 50-px steps until the message no longer needs its scrollbar
-                // or MaxWidth is reached.
+                // or MaxWidth is reached. After each step the grid and the message follow the new
+                // width, and layout runs so that the scrollbar's visibility is measured again.
                 while (Width < MaxWidth && svmessageText.ComputedVerticalScrollBarVisibility == Visibility.Visible)
                 {
                     Width += 50;
+                    UpdateLayout();
+                    FitDataGridWidthToWindow();
+                    FitMessagesToDataGrid();
+                    UpdateLayout();
                 }
             }
 
@@ -465,6 +470,10 @@ namespace torneTec.Common.Types.PropertiesReconciliation
                 while (Width < MaxWidth && svOptMessageText.ComputedVerticalScrollBarVisibility == Visibility.Visible)
                 {
                     Width += 50;
+                    UpdateLayout();
+                    FitDataGridWidthToWindow();
+                    FitMessagesToDataGrid();
+                    UpdateLayout();
                 }
             }
 

@@ -629,6 +629,8 @@ namespace torneTec.Common.Types.Wizard
 
     private Label label;
     private Control control;
+    // The font this item last gave its label, released when the next one replaces it.
+    private Font stepFont;
 
     #endregion
 
@@ -695,21 +697,26 @@ namespace torneTec.Common.Types.Wizard
       Control.Visible = true;
       Control.Focus();
       // Bold marks the current step in the step list.
-      this.Label.Font = new Font(Label.Font, FontStyle.Bold);
+      Font replacedFont = this.stepFont;
+      this.Label.Font = this.stepFont = new Font(Label.Font, FontStyle.Bold);
+      replacedFont?.Dispose();
     }
 
     public void PaneDeselected()
     {
       Control.Visible = false;
-      this.Label.Font = new Font(Label.Font, FontStyle.Regular);
+      Font replacedFont = this.stepFont;
+      this.Label.Font = this.stepFont = new Font(Label.Font, FontStyle.Regular);
+      replacedFont?.Dispose();
     }
 
     /// <summary>
-    /// Disposes only the label. The pane control belongs to the caller.
+    /// Disposes only the label and its font. The pane control belongs to the caller.
     /// </summary>
     public void Dispose()
     {
       this.label.Dispose();
+      this.stepFont?.Dispose();
     }
 
     internal void UpdateEnabledStatus()

@@ -62,8 +62,11 @@ namespace torneTec.Common.Types.ExtensionMethods.ImagingExtension
         public static BitmapSource CreateBitmapSource(this System.Drawing.Icon icon)
         {
             // Converted through an intermediate Bitmap so the same handle creation and release
-            // applies.
-            return CreateBitmapSource(icon.ToBitmap());
+            // applies; the Bitmap is released once the BitmapSource holds its pixels.
+            using (System.Drawing.Bitmap bitmap = icon.ToBitmap())
+            {
+                return CreateBitmapSource(bitmap);
+            }
         }
     }
 }

@@ -493,14 +493,15 @@ namespace torneTec.Common.Types.HistoryBrowser.VersionHistory
                 n.Row = node.Row + 1;
                 n.Col = column;
 
+                // Incremented before placing the successors and recursing, so nested branches go
+                // to columns right of this branch.
+                column++;
+
                 if (n.HasSuccessor)
                 {
-                    this.SetSuccessorPositions(n);
+                    this.SetSuccessorPositions(n, ref column);
                 }
 
-                // Incremented before recursing, so nested branches go to columns right of this
-                // branch.
-                column++;
                 this.SetChildPositions(n, ref column);
             }
         }
@@ -509,7 +510,7 @@ namespace torneTec.Common.Types.HistoryBrowser.VersionHistory
         /// Places the successor directly above in row order, in the same column. It recurses down
         /// the chain, one call per version.
         /// </summary>
-        private void SetSuccessorPositions(Node node)
+        private void SetSuccessorPositions(Node node, ref int column)
         {
             var successor = this.GetNodeByOrigin(node.Successor.Origin);
             successor.Col = node.Col;
@@ -517,13 +518,11 @@ namespace torneTec.Common.Types.HistoryBrowser.VersionHistory
 
             if (successor.HasSuccessor)
             {
-                this.SetSuccessorPositions(successor);
+                this.SetSuccessorPositions(successor, ref column);
             }
 
-            // Branches off the successor start one column to its right, counted locally rather
-            // than with the shared counter.
-            var newColumn = successor.Col + 1;
-            this.SetChildPositions(successor, ref newColumn);
+            // Branches off the successor take the next free columns from the shared counter.
+            this.SetChildPositions(successor, ref column);
         }
 
         /// <summary>
