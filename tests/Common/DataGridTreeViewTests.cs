@@ -66,6 +66,17 @@ namespace torneTec.Tests.Common
                 Assert.True(b.IsLastSibling);
                 grid.Nodes.Clear();
                 Assert.Equal(0, grid.RowCount);
+
+                var c = grid.Nodes.Add("c");
+                c.Nodes.Add("c1");
+                c.Expand();
+                grid.Nodes.Insert(1, "d");
+                c.Nodes.Insert(1, "c2");
+                Assert.Equal("c,c1,c2,d", VisibleRows(grid));
+                c.Visible = false;
+                Assert.Equal("d", VisibleRows(grid));
+                c.Visible = true;
+                Assert.Equal("c,c1,c2,d", VisibleRows(grid));
             }
         }
 
@@ -186,15 +197,26 @@ namespace torneTec.Tests.Common
                 images.Images.Add(new Bitmap(16, 16));
                 grid.ImageList = images;
                 grid.Nodes.Add("a").Nodes.Add("a1");
-                grid.Nodes.Add("b");
+                var tall = new Bitmap(16, 64);
+                using (var g = Graphics.FromImage(tall))
+                {
+                    g.Clear(Color.Red);
+                }
+                var b = grid.Nodes.Add("b");
+                b.Image = tall;
                 form.Show();
                 grid.Refresh();
 
                 // A second paint of the same nodes must ask for no further one.
                 int invalidations = 0;
                 grid.Invalidated += (s, e) => invalidations++;
-                grid.DrawToBitmap(new Bitmap(grid.Width, grid.Height), grid.ClientRectangle);
+                var shot = new Bitmap(grid.Width, grid.Height);
+                grid.DrawToBitmap(shot, grid.ClientRectangle);
                 Assert.Equal(0, invalidations);
+
+                // An image taller than its row is drawn at the row's height, within the row.
+                Rectangle row = grid.GetCellDisplayRectangle(0, ((DataGridViewRow)b).Index, false);
+                Assert.Contains(Enumerable.Range(row.Left, row.Width), x => shot.GetPixel(x, row.Top + 2).ToArgb() == Color.Red.ToArgb());
             }
         }
     }

@@ -170,7 +170,7 @@ namespace torneTec.Common.Types.DataGridTreeView
         /// <summary>
         /// Gets or sets the line color for the node connection lines
         /// </summary>
-        [DefaultValue(typeof(SystemColors), "ControlDark")]
+        [DefaultValue(typeof(Color), "ControlDark")]
         public Color LineColor
         {
             get
@@ -481,9 +481,8 @@ namespace torneTec.Common.Types.DataGridTreeView
         /// <param name="e">An <see cref="T:System.EventArgs"/> that contains the event data.</param>
         protected override void OnAllowUserToAddRowsChanged(EventArgs e)
         {
-            // This reads the shadowing property, which is always false, so the reset below never
-            // runs from this check.
-            if (AllowUserToAddRows)
+            // This reads the base property, since the shadowing one always reads false.
+            if (base.AllowUserToAddRows)
             {
                 // The base change event is not raised, because base.OnAllowUserToAddRowsChanged is
                 // never called.
@@ -497,7 +496,7 @@ namespace torneTec.Common.Types.DataGridTreeView
         /// <param name="e">An <see cref="T:System.EventArgs"/> that contains the event data.</param>
         protected override void OnAllowUserToDeleteRowsChanged(EventArgs e)
         {
-            if (AllowUserToDeleteRows)
+            if (base.AllowUserToDeleteRows)
             {
                 base.AllowUserToDeleteRows = false;
             }
@@ -509,7 +508,7 @@ namespace torneTec.Common.Types.DataGridTreeView
         /// <param name="e">An <see cref="T:System.EventArgs"/> that contains the event data.</param>
         protected override void OnAllowUserToResizeRowsChanged(EventArgs e)
         {
-            if (AllowUserToResizeRows)
+            if (base.AllowUserToResizeRows)
             {
                 base.AllowUserToResizeRows = false;
             }

@@ -460,7 +460,7 @@ namespace torneTec.Common.Types.DataGridTreeView
                     imgHeight = cellBounds.Height;
                     imgWidth = GetImageWidth(node);
                 }
-                graphics.DrawImage(img, graphicsX + InternalPadding, cellBounds.Y + (cellBounds.Height - img.Height) / 2, imgWidth, imgHeight);
+                graphics.DrawImage(img, graphicsX + InternalPadding, cellBounds.Y + (cellBounds.Height - imgHeight) / 2, imgWidth, imgHeight);
             }
         }
 

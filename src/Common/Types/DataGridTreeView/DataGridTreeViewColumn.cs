@@ -35,7 +35,7 @@ namespace torneTec.Common.Types.DataGridTreeView
             {
                 // Ensure that the cell used for the template is a DataGridTreeViewCell.
                 if ((value != null) &&
-                    !value.GetType().IsAssignableFrom(typeof(DataGridTreeViewCell)))
+                    !typeof(DataGridTreeViewCell).IsAssignableFrom(value.GetType()))
                 {
                     return;
                 }

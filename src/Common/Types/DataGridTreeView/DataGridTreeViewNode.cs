@@ -22,7 +22,8 @@ namespace torneTec.Common.Types.DataGridTreeView
         {
             Type callerType = new StackFrame(1).GetMethod().ReflectedType;
 
-            if (callerType != typeof(DataGridView) && callerType != typeof(DataGridTreeViewNodeCollection))
+            // Cloning a row creates it through reflection, from the core library.
+            if (callerType != typeof(DataGridView) && callerType != typeof(DataGridTreeViewNodeCollection) && callerType.Assembly != typeof(Activator).Assembly)
                 throw new Exception("WRONG CALLER");
         }
 
@@ -426,6 +427,7 @@ namespace torneTec.Common.Types.DataGridTreeView
             node.image = this.image;
             node.imageIndex = this.imageIndex;
             node.isChecked = this.isChecked;
+            node.nodes = new DataGridTreeViewNodeCollection(this.treeView, node);
             node.parent = this.parent;
             node.showCheckBox = this.showCheckBox;
             node.treeView = this.treeView;
@@ -440,9 +442,14 @@ namespace torneTec.Common.Types.DataGridTreeView
                 if (base.Visible != value)
                 {
                     base.Visible = value;
+                    // An expanded node shows its children with it and hides them with it.
                     if (this.IsExpanded)
                     {
-                        this.Expand(false);
+                        if (value)
+                            this.Expand(false);
+                        else
+                            foreach (DataGridTreeViewNode node in nodes)
+                                node.Visible = false;
                     }
                 }
             }

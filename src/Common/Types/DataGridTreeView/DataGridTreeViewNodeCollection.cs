@@ -97,7 +97,8 @@ namespace torneTec.Common.Types.DataGridTreeView
 
             node.CreateCells(treeView, values);
 
-            if (Count > 0)
+            // An index of Count appends, as Add does.
+            if (Count > 0 && index < Count)
             {
                 DataGridTreeViewNode lastNode = nodes[index];
                 treeView.Rows.Insert(lastNode.RowIndex, node);
