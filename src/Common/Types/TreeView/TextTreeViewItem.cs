@@ -69,6 +69,7 @@ namespace torneTec.Common.Types.TreeView
       {
         e.Graphics.DrawString(this.Text, SystemFonts.DefaultFont, SystemBrushes.ControlText, this.Bounds, stringFormat);
       }
+      stringFormat.Dispose();
     }
 
     #region DllImport stuff
