@@ -91,7 +91,8 @@ namespace torneTec.Visualization
                 // Kept to decide, after the lookup below, whether the criterion really changed.
                 var origCriterion = currentlySelectedSearchCriterion;
                 currentlySelectedSearchCriterion = value;
-                if (buttonSearchCrit != null && buttonSearchCrit.Visible)
+                // A null criterion has no entry to look up.
+                if (buttonSearchCrit != null && buttonSearchCrit.Visible && value != null)
                     for (var i = 0; i < buttonSearchCrit.DropDownItems.Count; ++i)
                         if (buttonSearchCrit.DropDownItems[i].Text.Equals(currentlySelectedSearchCriterion.Text))
                         {
@@ -625,6 +626,11 @@ namespace torneTec.Visualization
 
             if (buttonFilterResults != null)
                 buttonFilterResults.Click -= ButtonFilterResults_Click;
+
+            // A delayed search still pending would run against the released owner.
+            delayTimer?.Stop();
+            delayTimer?.Dispose();
+            delayTimer = null;
 
             // After disposal MatchExists reports false and the owner is not held.
             owner = null;

@@ -154,8 +154,10 @@ namespace torneTec.Visualization
                         break;
                 }
 
-                // Restores the caller's clip so later items are not limited to this control.
+                // Restores the caller's clip so later items are not limited to this control. The
+                // Graphics keeps its own copy, so the region is released.
                 e.Graphics.Clip = oldClip;
+                oldClip.Dispose();
             }
         }
 
@@ -429,14 +431,18 @@ namespace torneTec.Visualization
             m_UpButtonDown = false;
             m_DownButtonDown = false;
             // Leaving the control cancels any hold or drag, so no value keeps changing while the
-            // pointer is away.
-            m_ButtonDownState = PushButtonState.Normal;
-            m_ButtonUpState = PushButtonState.Normal;
+            // pointer is away. A visible control has its states reset by InitButtonStates, which
+            // then repaints the halves that were hot or pressed.
             if (!IsInvisible)
             {
                 ResetDragging();
                 ResetTimer();
                 InitButtonStates(new Point(-1, -1));
+            }
+            else
+            {
+                m_ButtonDownState = PushButtonState.Normal;
+                m_ButtonUpState = PushButtonState.Normal;
             }
         }
 
@@ -517,11 +523,12 @@ namespace torneTec.Visualization
 
             int state = GetAsyncKeyState(flag);
             // Rearms only when the polled key state says the button is held. Elapsed is hooked
-            // again on each start because StopTimer unhooks it, which keeps exactly one handler
-            // attached.
+            // again on each start because StopTimer unhooks it; it is unhooked first, so a press
+            // while a tick waits to rearm still leaves exactly one handler attached.
             if (((state > 0) ? (state >> 16) : (state >> 16 & 1)) == 1)
             {
                 this.m_SpinTimer.Start();
+                this.m_SpinTimer.Elapsed -= new ElapsedEventHandler(this.SpinTimer_Elapsed);
                 this.m_SpinTimer.Elapsed += new ElapsedEventHandler(this.SpinTimer_Elapsed);
             }
         }

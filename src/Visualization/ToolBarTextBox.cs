@@ -160,11 +160,27 @@ namespace torneTec.Visualization
             if (newParent != null)
             {
                 // The TextBox has no Control parent of its own. It is attached at the Win32 level
-                // to the strip window so it draws over the item. Reparenting away to null leaves
-                // it on the old strip.
+                // to the strip window so it draws over the item. Removed from its strip, it is
+                // hidden there until a new strip takes it.
                 _ = SetParent(TextBox.Handle, newParent.Handle);
                 TextBox.Visible = true;
             }
+            else
+            {
+                TextBox.Visible = false;
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            // The TextBox takes the clear label with it; the label's bold font is released after.
+            if (disposing)
+            {
+                Font xButtonFont = xButton.Font;
+                TextBox.Dispose();
+                xButtonFont.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         protected override void OnVisibleChanged(EventArgs e)

@@ -181,6 +181,16 @@ namespace torneTec.Tests.Visualization
 
             Assert.Equal("alpha,alpine,alps", Matched);
             Assert.Equal(1, events.Count(e => e == "finished"));
+
+            // A search still pending when the toolbar goes away does not run.
+            bar.SearchText = "be";
+            bar.Dispose();
+            until = DateTime.Now.AddMilliseconds(300);
+            while (DateTime.Now < until)
+            {
+                Application.DoEvents();
+            }
+            Assert.Equal(1, events.Count(e => e == "finished"));
         }
 
         [Fact]
@@ -214,6 +224,9 @@ namespace torneTec.Tests.Visualization
 
             bar.CurrentSearchCriterion = byName;
             Assert.True(Box.TextBox.Enabled);
+
+            bar.CurrentSearchCriterion = null;
+            Assert.Equal(new[] { "aborted", "criterion Name>" }, events.Skip(events.Count - 2));
         }
 
         [Fact]
