@@ -195,25 +195,25 @@ namespace torneTec.Visualization.SpinButton
         /// <param name="Delta"></param>
         private void AssignDeltaValue(int Delta)
         {
-            int Value;
-            int CurrentValue;
-            CurrentValue = GetTextBoxValue();
+            int newValue;
+            int currentValue;
+            currentValue = GetTextBoxValue();
             // After a zero-delta reset, one delta is applied relative to the current value.
             // Otherwise the delta counts in total from the drag-start value, so with a start of
             // 40, deltas 3 then 5 give 43 then 45, not 48.
             if (m_FirstIncrement)
             {
                 // Add delta value to the last value
-                Value = CurrentValue + Delta;
+                newValue = currentValue + Delta;
                 m_FirstIncrement = false;
             }
             else
             {
                 // Value consists out of init value and actual deltaValue
-                Value = (m_InitialValue + Delta);
+                newValue = (m_InitialValue + Delta);
             }
 
-            this.Value = Value;
+            this.Value = newValue;
         }
 
         /// <summary>
@@ -222,12 +222,12 @@ namespace torneTec.Visualization.SpinButton
         /// <returns></returns>
         private int GetTextBoxValue()
         {
-            int color = Value;
+            int value = Value;
             // A subscribed host overrides the stored value as the base for every step. With
             // several subscribers, only the last handler's return value is used.
             if (ProcessingIncrementDecrement != null)
-                color = ProcessingIncrementDecrement(this);
-            return color;
+                value = ProcessingIncrementDecrement(this);
+            return value;
         }
 
         /// <summary>
@@ -236,10 +236,10 @@ namespace torneTec.Visualization.SpinButton
         /// <param name="Factor"></param>
         private void ProcessIncrementDecrement(int Factor)
         {
-            int Value = GetTextBoxValue();
+            int newValue = GetTextBoxValue();
             // No range limit is applied to the stepped value.
-            Value += Factor;
-            this.Value = Value;
+            newValue += Factor;
+            this.Value = newValue;
         }
 
         /// <summary>
