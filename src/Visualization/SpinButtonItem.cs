@@ -56,7 +56,7 @@ namespace torneTec.Visualization
         private static extern short GetAsyncKeyState(int vKey);
 
         [DllImport("user32")]
-        private static extern bool GetSystemMetrics(int vKey);
+        private static extern bool GetSystemMetrics(int nIndex);
 
         protected abstract void IncrementBig();
         protected abstract void IncrementSmall();
@@ -108,12 +108,7 @@ namespace torneTec.Visualization
             {
                 Region oldClip = e.Graphics.Clip;
                 e.Graphics.IntersectClip(Rect);
-                Rectangle inner = Rect;
-                // This inflated value is overwritten just below and has no effect.
-                inner.Inflate(2, 1);
                 e.Graphics.FillRectangle(SystemBrushes.Control, Rect);
-                inner = Rect;
-                inner.Inflate(-2, -1);
 
                 switch (this.FlatStyle)
                 {
@@ -473,11 +468,11 @@ namespace torneTec.Visualization
         {
             if ((m_CurrentlyDragging || m_RectangleCenter.Contains(point)) && !Disabled)
             {
-                (ParentWindow as IParentWindow).Cursor = Cursors.HSplit;
+                ParentWindow.Cursor = Cursors.HSplit;
             }
             else
             {
-                (ParentWindow as IParentWindow).Cursor = Cursors.Default;
+                ParentWindow.Cursor = Cursors.Default;
             }
         }
 
@@ -573,7 +568,7 @@ namespace torneTec.Visualization
             g.FillRectangle(SystemBrushes.Window, bounds);
             // The arrow is placed in an 18-pixel box at the right edge, 4 pixels below the top,
             // whatever the bounds width.
-            bounds = new Rectangle(bounds.X + bounds.Width - 16, bounds.Y + 4, 0x12, bounds.Height - 4);
+            bounds = new Rectangle(bounds.X + bounds.Width - 16, bounds.Y + 4, 18, bounds.Height - 4);
             Brush solidBrush = SystemBrushes.ControlText;
             Point point = new Point(bounds.Left + (bounds.Width / 2), bounds.Top + (bounds.Height / 2));
             point.X += bounds.Width % 2;
@@ -583,7 +578,7 @@ namespace torneTec.Visualization
         private static void DrawFlatUp(Graphics g, Rectangle bounds)
         {
             g.FillRectangle(SystemBrushes.Window, bounds);
-            bounds = new Rectangle(bounds.X + bounds.Width - 16, bounds.Y + 4, 0x12, bounds.Height - 4);
+            bounds = new Rectangle(bounds.X + bounds.Width - 16, bounds.Y + 4, 18, bounds.Height - 4);
             Brush solidBrush = SystemBrushes.ControlText;
             Point point = new Point(bounds.Left + (bounds.Width / 2), bounds.Top + (bounds.Height / 2));
             point.X += bounds.Width % 2;
