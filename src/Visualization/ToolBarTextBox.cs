@@ -246,7 +246,7 @@ namespace torneTec.Visualization
             }
         }
 
-        private void TextBox_EnabledChanged(object sender1, EventArgs eventArgs)
+        private void TextBox_EnabledChanged(object sender, EventArgs eventArgs)
         {
             // A disabled box shows no hint, so an empty disabled field reads as empty.
             if (TextBox.Enabled)
