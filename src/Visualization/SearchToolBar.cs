@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using torneTec.Common.Types.Visualization;
+using torneTec.Visualization.Searching;
 using Timer = System.Windows.Forms.Timer;
 
 namespace torneTec.Visualization
@@ -19,9 +20,9 @@ namespace torneTec.Visualization
         private ToolStripButton buttonPrev;
         private ToolStripButton buttonRegEx;
         private ToolStripDropDownButton buttonSearchCrit;
-        private torneTec.Visualization.Searching.ISearchCriterionBool currentFlagCriterion;
-        private torneTec.Visualization.Searching.ISearchCriterionBase currentlySelectedSearchCriterion;
-        private torneTec.Visualization.Searching.ISearchCriterionText2 currentTextCriterion;
+        private ISearchCriterionBool currentFlagCriterion;
+        private ISearchCriterionBase currentlySelectedSearchCriterion;
+        private ISearchCriterionText2 currentTextCriterion;
         private Timer delayTimer;
         private bool ignoreTextChange;
         private bool matchedItemsChanged;
@@ -39,7 +40,7 @@ namespace torneTec.Visualization
         /// <summary>
         /// The list of search criteria which should be available to the search toolbar control user.
         /// </summary>
-        public List<torneTec.Visualization.Searching.ISearchCriterionBase> AvailableSearchCriteria { get; } = new List<torneTec.Visualization.Searching.ISearchCriterionBase>();
+        public List<ISearchCriterionBase> AvailableSearchCriteria { get; } = new List<ISearchCriterionBase>();
 
         /// <summary>
         /// When <see cref="DelaySearch"/> is set to 'true', this amount of time in milliseconds after typing
@@ -83,7 +84,7 @@ namespace torneTec.Visualization
         /// <summary>
         /// <value> The currently selected search criterion.</value>.
         /// </summary>
-        public torneTec.Visualization.Searching.ISearchCriterionBase CurrentSearchCriterion
+        public ISearchCriterionBase CurrentSearchCriterion
         {
             get => currentlySelectedSearchCriterion;
             set
@@ -98,7 +99,7 @@ namespace torneTec.Visualization
                         {
                             buttonSearchCrit.ImageIndex = i;
                             buttonSearchCrit.ToolTipText = buttonSearchCrit.DropDownItems[i].Text;
-                            currentlySelectedSearchCriterion = (torneTec.Visualization.Searching.ISearchCriterionBase)buttonSearchCrit.DropDownItems[i].Tag;
+                            currentlySelectedSearchCriterion = (ISearchCriterionBase)buttonSearchCrit.DropDownItems[i].Tag;
                             buttonSearchCrit.Tag = currentlySelectedSearchCriterion;
                             UpdateButtonStates();
                             break;
@@ -113,7 +114,7 @@ namespace torneTec.Visualization
                     // click handler, a criterion that takes a phrase enables the box again.
                     if (textBoxSearchPhrase != null)
                     {
-                        if (!(currentlySelectedSearchCriterion is torneTec.Visualization.Searching.ISearchCriterionBool) || currentlySelectedSearchCriterion is torneTec.Visualization.Searching.ISearchCriterionText)
+                        if (!(currentlySelectedSearchCriterion is ISearchCriterionBool) || currentlySelectedSearchCriterion is ISearchCriterionText)
                             textBoxSearchPhrase.Enabled = true;
                         OnSearchCriterionChanged();
                     }
@@ -428,7 +429,7 @@ namespace torneTec.Visualization
                         {
                             buttonSearchCrit.ImageIndex = j;
                             buttonSearchCrit.ToolTipText = buttonSearchCrit.DropDownItems[j].Text;
-                            currentlySelectedSearchCriterion = (torneTec.Visualization.Searching.ISearchCriterionBase)buttonSearchCrit.DropDownItems[j].Tag;
+                            currentlySelectedSearchCriterion = (ISearchCriterionBase)buttonSearchCrit.DropDownItems[j].Tag;
                             buttonSearchCrit.Tag = currentlySelectedSearchCriterion;
                             break;
                         }
@@ -439,7 +440,7 @@ namespace torneTec.Visualization
                     // SearchCriterionChanged.
                     buttonSearchCrit.ImageIndex = 0;
                     buttonSearchCrit.ToolTipText = buttonSearchCrit.DropDownItems[0].Text;
-                    currentlySelectedSearchCriterion = (torneTec.Visualization.Searching.ISearchCriterionBase)buttonSearchCrit.DropDownItems[0].Tag;
+                    currentlySelectedSearchCriterion = (ISearchCriterionBase)buttonSearchCrit.DropDownItems[0].Tag;
                     buttonSearchCrit.Tag = currentlySelectedSearchCriterion;
                 }
             }
@@ -467,11 +468,11 @@ namespace torneTec.Visualization
                     var matchExists = MatchExists;
 
                     if (currentlySelectedSearchCriterion == null)
-                        currentlySelectedSearchCriterion = (torneTec.Visualization.Searching.ISearchCriterionBase)buttonSearchCrit.Tag;
+                        currentlySelectedSearchCriterion = (ISearchCriterionBase)buttonSearchCrit.Tag;
 
                     // An empty phrase stops here unless the criterion is a flag criterion, which
                     // needs no text. Button states are then not refreshed.
-                    if (string.IsNullOrEmpty(textBoxSearchPhrase.Text) && !(CurrentSearchCriterion is torneTec.Visualization.Searching.ISearchCriterionBool))
+                    if (string.IsNullOrEmpty(textBoxSearchPhrase.Text) && !(CurrentSearchCriterion is ISearchCriterionBool))
                         return;
                     OnHighlightAllMatches();
                     // OnHighlightAllMatches raises MatchingItemsChanged only when some item
@@ -510,8 +511,8 @@ namespace torneTec.Visualization
                 textBoxSearchPhrase.BackColor = Color.Salmon;
             // A criterion that is a flag but not a text criterion takes no phrase. Clearing the
             // text here raises TextChanged, and this runs on every state refresh.
-            if (CurrentSearchCriterion is torneTec.Visualization.Searching.ISearchCriterionBool &&
-                !(CurrentSearchCriterion is torneTec.Visualization.Searching.ISearchCriterionText))
+            if (CurrentSearchCriterion is ISearchCriterionBool &&
+                !(CurrentSearchCriterion is ISearchCriterionText))
             {
                 textBoxSearchPhrase.Text = string.Empty;
                 textBoxSearchPhrase.Enabled = false;
@@ -642,8 +643,8 @@ namespace torneTec.Visualization
             // Aborts when there is no criterion, or when a text criterion that is not also a flag
             // criterion has an empty phrase. Any other case searches at once.
             if (CurrentSearchCriterion == null ||
-                (CurrentSearchCriterion is torneTec.Visualization.Searching.ISearchCriterionText &&
-                 string.IsNullOrEmpty(textBoxSearchPhrase?.Text) && !(CurrentSearchCriterion is torneTec.Visualization.Searching.ISearchCriterionBool)))
+                (CurrentSearchCriterion is ISearchCriterionText &&
+                 string.IsNullOrEmpty(textBoxSearchPhrase?.Text) && !(CurrentSearchCriterion is ISearchCriterionBool)))
             {
                 AbortSearch();
             }
@@ -662,7 +663,7 @@ namespace torneTec.Visualization
             {
                 // Any user edit allows searching again, even when the new text is empty.
                 allowSerach = true;
-                if (string.IsNullOrEmpty(textBoxSearchPhrase.Text) && !(CurrentSearchCriterion is torneTec.Visualization.Searching.ISearchCriterionBool))
+                if (string.IsNullOrEmpty(textBoxSearchPhrase.Text) && !(CurrentSearchCriterion is ISearchCriterionBool))
                 {
                     AbortSearch();
                     UpdateButtonStates();
@@ -758,11 +759,11 @@ namespace torneTec.Visualization
         private void ButtonSearchCrit_DropDownItemClicked(object sender, ToolStripItemClickedEventArgs e)
         {
             allowSerach = true;
-            var selectedCriterion = e.ClickedItem.Tag as torneTec.Visualization.Searching.ISearchCriterionBase;
+            var selectedCriterion = e.ClickedItem.Tag as ISearchCriterionBase;
             // A criterion that is a flag but not a text criterion ignores the phrase, so the box
             // is emptied and disabled. Emptying it raises TextChanged before the criterion is
             // switched.
-            if (selectedCriterion is torneTec.Visualization.Searching.ISearchCriterionBool && !(selectedCriterion is torneTec.Visualization.Searching.ISearchCriterionText))
+            if (selectedCriterion is ISearchCriterionBool && !(selectedCriterion is ISearchCriterionText))
             {
                 // boolean search if selectedCriterion cannot support normal search criterion (isSelected, isChecked... do not support strings)
                 // SearchText is not used in this case by default and disabled (elimination of standard undefined behavior)
@@ -857,9 +858,8 @@ namespace torneTec.Visualization
 
         private void OnHighlightAllMatches()
         {
-            var searchText = textBoxSearchPhrase.Text;
-            currentTextCriterion = currentlySelectedSearchCriterion as torneTec.Visualization.Searching.ISearchCriterionText2;
-            currentFlagCriterion = currentlySelectedSearchCriterion as torneTec.Visualization.Searching.ISearchCriterionBool;
+            currentTextCriterion = currentlySelectedSearchCriterion as ISearchCriterionText2;
+            currentFlagCriterion = currentlySelectedSearchCriterion as ISearchCriterionBool;
             // Clearing first means every item that matches again counts as changed, so a non-empty
             // result always raises MatchingItemsChanged.
             ClearAllMatches();
