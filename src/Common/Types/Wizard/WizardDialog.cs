@@ -67,13 +67,13 @@ namespace torneTec.Common.Types.Wizard
         IWizardPaneFlowControl flowControl = wizardPaneItem.Control as IWizardPaneFlowControl;
         if (flowControl != null)
         {
-          flowControl.PaneConfigurationChanged -= flowControl_PageConfigurationChanged;
+          flowControl.PaneConfigurationChanged -= flowControl_PaneConfigurationChanged;
         }
 
-        IWizardEnabledControl visiblityControl = wizardPaneItem.Control as IWizardEnabledControl;
-        if (visiblityControl != null)
+        IWizardEnabledControl enabledControl = wizardPaneItem.Control as IWizardEnabledControl;
+        if (enabledControl != null)
         {
-          visiblityControl.PaneEnabledChanged -= visiblityControl_PageVisibilityChanged;
+          enabledControl.PaneEnabledChanged -= enabledControl_PaneEnabledChanged;
         }
 
         Controls.Remove(wizardPaneItem.Control);
@@ -96,13 +96,13 @@ namespace torneTec.Common.Types.Wizard
       IWizardPaneFlowControl flowControl = pane as IWizardPaneFlowControl;
       if (flowControl != null)
       {
-        flowControl.PaneConfigurationChanged += flowControl_PageConfigurationChanged;
+        flowControl.PaneConfigurationChanged += flowControl_PaneConfigurationChanged;
       }
 
-      IWizardEnabledControl visiblityControl = pane as IWizardEnabledControl;
-      if (visiblityControl != null)
+      IWizardEnabledControl enabledControl = pane as IWizardEnabledControl;
+      if (enabledControl != null)
       {
-        visiblityControl.PaneEnabledChanged += visiblityControl_PageVisibilityChanged;
+        enabledControl.PaneEnabledChanged += enabledControl_PaneEnabledChanged;
       }
     }
 
@@ -133,7 +133,7 @@ namespace torneTec.Common.Types.Wizard
     /// <summary>
     /// Refreshes every step label, not only the sender's, then the buttons.
     /// </summary>
-    private void visiblityControl_PageVisibilityChanged(object sender, EventArgs e)
+    private void enabledControl_PaneEnabledChanged(object sender, EventArgs e)
     {
       foreach (WizardPaneItem wizardPaneItem in panes)
       {
@@ -142,7 +142,7 @@ namespace torneTec.Common.Types.Wizard
       UpdateButtonStates();
     }
 
-    private void flowControl_PageConfigurationChanged(object sender, EventArgs e)
+    private void flowControl_PaneConfigurationChanged(object sender, EventArgs e)
     {
       UpdateButtonStates();
     }
@@ -480,15 +480,15 @@ namespace torneTec.Common.Types.Wizard
       get
       {
         // default is true if control is of no interest in this case
-        bool pagenPossible = true;
+        bool leavePossible = true;
         if ((this.currentWizardPane >= 0) && (this.currentWizardPane < this.panes.Count))
         {
           if (this.panes[this.currentWizardPane].Control is IWizardInhibitNextPage)
           {
-            pagenPossible = ((IWizardInhibitNextPage)(this.panes[this.currentWizardPane].Control)).IsSwitchToNextPageAllowed;
+            leavePossible = ((IWizardInhibitNextPage)(this.panes[this.currentWizardPane].Control)).IsSwitchToNextPageAllowed;
           }
         }
-        return pagenPossible;
+        return leavePossible;
       }
     }
     #endregion
@@ -678,15 +678,15 @@ namespace torneTec.Common.Types.Wizard
     {
       get
       {
-        bool visible = true;
+        bool enabled = true;
 
-        IWizardEnabledControl visiblityControl = Control as IWizardEnabledControl;
-        if (visiblityControl != null)
+        IWizardEnabledControl enabledControl = Control as IWizardEnabledControl;
+        if (enabledControl != null)
         {
-          visible = visiblityControl.PaneEnabled;
+          enabled = enabledControl.PaneEnabled;
         }
 
-        return visible;
+        return enabled;
       }
     }
     #endregion
