@@ -147,7 +147,7 @@ namespace torneTec.Common.Types.DataGridTreeView
                 // the same ratio; for example 32x32 in a 16 high area gives 16.
                 if (image.Height > this.ContentBounds.Height)
                 {
-                    width = (int)(width * ((double)this.ContentBounds.Height / (double)image.Height));
+                    width = (int)(width * ((double)this.ContentBounds.Height / image.Height));
                 }
             }
             return width;
@@ -336,14 +336,14 @@ namespace torneTec.Common.Types.DataGridTreeView
                         // One entry per ancestor, from the root down after Reverse: true means
                         // that ancestor has later siblings, so a vertical line continues through
                         // this row.
-                        List<bool> done = new List<bool>();
+                        List<bool> linesContinue = new List<bool>();
                         while (currentNode != null)
                         {
-                            done.Add(!currentNode.IsLastSibling);
+                            linesContinue.Add(!currentNode.IsLastSibling);
                             currentNode = currentNode.Parent;
                         }
-                        done.Reverse();
-                        foreach (bool b in done)
+                        linesContinue.Reverse();
+                        foreach (bool b in linesContinue)
                         {
                             if (b)
                             {
@@ -397,7 +397,7 @@ namespace torneTec.Common.Types.DataGridTreeView
                 }
                 else
                 {
-                    int plusminussquareY = cellBounds.Y + cellBounds.Height / 2 - Treeindent + 0;
+                    int plusminussquareY = cellBounds.Y + cellBounds.Height / 2 - Treeindent;
                     Rectangle plusminusrectangle = new Rectangle(plusminussquareX - Treeindent, plusminussquareY, 2 * Treeindent, 2 * Treeindent);
                     graphics.FillRectangle(SystemBrushes.Window, plusminusrectangle);
                     graphics.DrawRectangle(SystemPens.ControlDarkDark, plusminusrectangle);

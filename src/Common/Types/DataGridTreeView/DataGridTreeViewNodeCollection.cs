@@ -100,8 +100,8 @@ namespace torneTec.Common.Types.DataGridTreeView
             // An index of Count appends, as Add does.
             if (Count > 0 && index < Count)
             {
-                DataGridTreeViewNode lastNode = nodes[index];
-                treeView.Rows.Insert(lastNode.RowIndex, node);
+                DataGridTreeViewNode nodeAtIndex = nodes[index];
+                treeView.Rows.Insert(nodeAtIndex.RowIndex, node);
                 if (owner != null && !owner.IsExpanded)
                     node.Visible = false;
             }
