@@ -95,20 +95,19 @@ namespace torneTec.Common.Types.HistoryBrowser.VersionHistory
         /// </summary>
         protected void NotifyOfPropertyChange<TProperty>(Expression<Func<TProperty>> property)
         {
-            var lambda = (LambdaExpression)property;
             MemberExpression memberExpression;
 
             // A Convert node can wrap the member access when the expression type differs from the
             // property type, so it is unwrapped first. Any other body shape fails the cast and
             // throws.
-            if (lambda.Body is UnaryExpression)
+            if (property.Body is UnaryExpression)
             {
-                var unaryExpression = (UnaryExpression)lambda.Body;
+                var unaryExpression = (UnaryExpression)property.Body;
                 memberExpression = (MemberExpression)unaryExpression.Operand;
             }
             else
             {
-                memberExpression = (MemberExpression)lambda.Body;
+                memberExpression = (MemberExpression)property.Body;
             }
 
             this.PropertyChanged(this, new PropertyChangedEventArgs(memberExpression.Member.Name));
@@ -215,18 +214,16 @@ namespace torneTec.Common.Types.HistoryBrowser.VersionHistory
             // set versions
             foreach (var versionItem in items)
             {
-                var verBase = versionItem;
-
-                if (verBase.NextVersions.Any())
+                if (versionItem.NextVersions.Any())
                 {
                     // Every item and next version is looked up in infos by reference. A version
                     // missing from GetAllVersions gives null here.
-                    var baseVm = infos.FirstOrDefault(i => i.Origin == verBase);
+                    var baseVm = infos.FirstOrDefault(i => i.Origin == versionItem);
                     bool first = true;
 
-                    foreach (var versionVm in verBase.NextVersions)
+                    foreach (var nextVersion in versionItem.NextVersions)
                     {
-                        var itemVm = infos.FirstOrDefault(i => i.Origin == versionVm);
+                        var itemVm = infos.FirstOrDefault(i => i.Origin == nextVersion);
 
                         if (first)
                         {
@@ -586,7 +583,7 @@ namespace torneTec.Common.Types.HistoryBrowser.VersionHistory
         /// </summary>
         private void ZoomScaleChanged()
         {
-            if (this.ZoomScaleValue.Equals(1))
+            if (this.ZoomScaleValue.Equals(SCALEVALUE_DEFAULT))
             {
                 foreach (var path in this.Paths)
                 {
