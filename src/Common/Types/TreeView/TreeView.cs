@@ -1156,8 +1156,7 @@ namespace torneTec.Common.Types.TreeView
                     if ((long)m.LParam == AutomationInteropProvider.RootObjectId)
                     {
                         // Return a native provider
-                        IntPtr result = AutomationInteropProvider.ReturnRawElementProvider(m.HWnd, m.WParam, m.LParam, this.UIAProvider);
-                        m.Result = result;
+                        m.Result = AutomationInteropProvider.ReturnRawElementProvider(m.HWnd, m.WParam, m.LParam, this.UIAProvider);
                         return;
                     }
 
